@@ -46,7 +46,14 @@ namespace IeInkInstaller
 
 			// Interop the managed code as a built-in unmanaged COM Object.
 			RegistrationServices reg = new RegistrationServices();
-			reg.RegisterAssembly(Echo1KmToolBarAssembly, AssemblyRegistrationFlags.None);
+			Assembly bar = Echo1KmToolBarAssembly;
+			reg.RegisterAssembly(bar, AssemblyRegistrationFlags.None);
+			// The settings that the bar reads; a stored Code is kept.
+			RegistryKey settings = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Mellelia\IeInk");
+			settings.SetValue("DIR", System.IO.Path.GetDirectoryName(bar.Location));
+			if (settings.GetValue("Code") == null)
+				settings.SetValue("Code", "");
+			settings.Close();
 			InvalidateExplorerBarsList();
 		}
 

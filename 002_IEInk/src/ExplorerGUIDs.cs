@@ -8,7 +8,7 @@ namespace IEInk
 	/// </summary>
 	abstract class ExplorerGUIDs
 	{
-		public static readonly Guid IID_IWebBrowserApp;
-		public static readonly Guid IID_IUnknown;
+		public static readonly Guid IID_IWebBrowserApp = new Guid("0002DF05-0000-0000-C000-000000000046");
+		public static readonly Guid IID_IUnknown = new Guid("00000000-0000-0000-C000-000000000046");
 	}
 }

@@ -108,7 +108,8 @@ namespace IEInk
 				// modifier.
 				if (Control.ModifierKeys == Keys.Shift)					// If shift modifier then reverse the first control to focus
 				{
-					modifierControl = GetNextControl(nextControl, false);
+					SelectNextControl(nextControl, false, true, true, true);	// Backwards from the first wraps round to the last
+					modifierControl = ActiveControl;
 				}
 				// If the lookup yields null, no button is selected, but the bar itself still takes
 				// focus below.
@@ -217,6 +218,29 @@ namespace IEInk
 		{
 			// Returns the control's Site whatever interface riid asks for.
 			ppvSite = Site;
+		}
+
+		/// <summary>
+		/// Provides the site's IUnknown pointer to the object.
+		/// </summary>
+		/// <param name="pUnkSite">The site; null when the browser lets the bar go.</param>
+		public void SetSite(Object pUnkSite)
+		{
+			ObjectSite = (IInputObjectSite)pUnkSite;
+			if (pUnkSite == null)
+			{
+				return;
+			}
+			Guid guid = ExplorerGUIDs.IID_IWebBrowserApp;
+			Guid riid = ExplorerGUIDs.IID_IUnknown;
+			Object browser;
+			((IOleServiceProvider)pUnkSite).QueryService(ref guid, ref riid, out browser);
+			Explorer = (WebBrowserClass)browser;
+			Explorer.DocumentComplete += new DWebBrowserEvents2_DocumentCompleteEventHandler(Explorer_DocumentComplete);
+			if (explorerAttached != null)
+			{
+				explorerAttached(this, EventArgs.Empty);
+			}
 		}
 
 		#endregion
@@ -398,9 +422,10 @@ namespace IEInk
 			// GetWindowDC covers the whole browser window, frame included; it is released with
 			// ReleaseDC on the same hWnd.
 			int After= User32.GetWindowDC((IntPtr)Explorer.HWND) ;
-			IntPtr hDC = canvas.CreateGraphics(). GetHdc() ;
+			Graphics g = canvas.CreateGraphics();
+			IntPtr hDC = g. GetHdc() ;
 			GDI32.BitBlt((int)hDC, 0, 0, canvas.Width, canvas.Height, After, 0, 0, 13369376);
-			User32.ReleaseDC(canvas.Handle, (int)hDC);
+			g.ReleaseHdc(hDC);
 			User32.ReleaseDC((IntPtr)Explorer.HWND, After);
 			// Positioned last, after the snapshot is copied, so the canvas ends up covering the
 			// browser window it mirrors.
