@@ -149,7 +149,7 @@ namespace Tests
 				WebBrowserClass browser = Browse("<p>page</p>", out bar);
 				TextBox outside = new TextBox();
 				browser.Controls.Add(outside);
-				IExplore.Program.Keys keys = new IExplore.Program.Keys { band = bar };
+				IExplore.Program.KeyFilter keys = new IExplore.Program.KeyFilter { band = bar };
 				Func<Keys, bool> press = key => { Message m = Message.Create(browser.Handle, 0x0100, (IntPtr)key, IntPtr.Zero); return keys.PreFilterMessage(ref m); };
 				outside.Focus();
 				Assert.Equal(1, ((IInputObject)bar).HasFocusIO());

@@ -57,7 +57,7 @@ namespace IExplore
 			browser.Controls.Add(bar);
 			((IDeskBand)band).ShowDW(true);
 			browser.FormClosed += delegate { ((IDeskBand)band).CloseDW(0); };
-			Application.AddMessageFilter(new Keys { band = (IInputObject)band });
+			Application.AddMessageFilter(new KeyFilter { band = (IInputObject)band });
 		}
 
 		/// <summary>
@@ -81,17 +81,17 @@ namespace IExplore
 		/// <summary>
 		/// Hands key presses to the bar while it has the focus; F6 outside it activates it.
 		/// </summary>
-		public class Keys : IMessageFilter
+		public class KeyFilter : IMessageFilter
 		{
 			public IInputObject band;
 
 			public bool PreFilterMessage(ref Message m)
 			{
-				MSG msg = new MSG { hwnd = m.HWnd, message = m.Msg, wParam = (int)m.WParam, lParam = (int)m.LParam };
 				if (m.Msg != WM_KEYDOWN)
 				{
 					return false;
 				}
+				MSG msg = new MSG { hwnd = m.HWnd, message = m.Msg, wParam = (int)m.WParam, lParam = (int)m.LParam };
 				if (band.HasFocusIO() == 0)
 				{
 					return band.TranslateAcceleratorIO(ref msg) == 0;
