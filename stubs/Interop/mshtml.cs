@@ -73,7 +73,7 @@ namespace mshtml
 
 	public class HTMLDocumentClass : IHTMLDocument2, IHTMLDocument3
 	{
-		HtmlDocument document = new HtmlDocument();
+		HtmlDocument document;
 		StringBuilder written = new StringBuilder();
 
 		public HTMLDocumentClass() { close(); }
