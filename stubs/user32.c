@@ -19,8 +19,8 @@ void GetWindowRect(Window hWnd, RECT *lpRect)
 	XCloseDisplay(display);
 }
 
-int GetWindowDC(Window hWnd) { return (int)hWnd; }
+void *GetWindowDC(Window hWnd) { return (void *)hWnd; }
 
-int ReleaseDC(Window hWnd, int hDC) { return 1; }
+int ReleaseDC(Window hWnd, void *hDC) { return 1; }
 
-int BitBlt(int hdcDest, int nXDest, int nYDest, int nWidth, int nHeight, int hdcSrc, int nXSrc, int nYSrc, int dwRop) { return 1; }
+int BitBlt(void *hdcDest, int nXDest, int nYDest, int nWidth, int nHeight, void *hdcSrc, int nXSrc, int nYSrc, int dwRop) { return 1; }

@@ -2,14 +2,15 @@ using System.Runtime.InteropServices;
 namespace IEInk
 {
 /// <summary>
-/// Handles travel as int, matching the Int32 DC values that User32 returns and its callers pass on.
+/// BitBlt takes its device contexts pointer-sized, as User32.GetWindowDC and Graphics.GetHdc give them;
+/// the other handles travel as int.
 /// </summary>
 public class GDI32 
 { 
     [DllImport("GDI32.dll")] 
-    public static extern bool BitBlt(int hdcDest,int nXDest,int nYDest, 
+    public static extern bool BitBlt(System.IntPtr hdcDest,int nXDest,int nYDest, 
         int nWidth, int nHeight, 
-        int hdcSrc, int nXSrc, int nYSrc, 
+        System.IntPtr hdcSrc, int nXSrc, int nYSrc, 
         int dwRop); 
     /// <summary>
     /// Each bitmap from CreateCompatibleBitmap needs DeleteObject, and each DC from

@@ -77,7 +77,9 @@ namespace IEInk
 			rk.SetValue(null, title);
 			rk.SetValue("MenuText", title);
 			rk.SetValue("HelpText", title);
-			rkInner.CreateSubKey("{00021494-0000-0000-C000-000000000046}");
+			rkInner.CreateSubKey("{00021494-0000-0000-C000-000000000046}").Close();
+			rkInner.Close();
+			rk.Close();
 		}
 		[ComUnregisterFunction]
 		public static void Unregister(Type t)
@@ -87,6 +89,7 @@ namespace IEInk
 			// Deletes the whole CLSID subtree, including the Implemented Categories entry added by
 			// Register.
 			rk.DeleteSubKeyTree(clsid);
+			rk.Close();
 		}
 		#endregion
 
@@ -421,11 +424,12 @@ namespace IEInk
 			canvas.Pain.Width = rec.right - rec.left - 4 - 4;
 			// GetWindowDC covers the whole browser window, frame included; it is released with
 			// ReleaseDC on the same hWnd.
-			int After= User32.GetWindowDC((IntPtr)Explorer.HWND) ;
+			IntPtr After= User32.GetWindowDC((IntPtr)Explorer.HWND) ;
 			Graphics g = canvas.CreateGraphics();
 			IntPtr hDC = g. GetHdc() ;
-			GDI32.BitBlt((int)hDC, 0, 0, canvas.Width, canvas.Height, After, 0, 0, 13369376);
+			GDI32.BitBlt(hDC, 0, 0, canvas.Width, canvas.Height, After, 0, 0, 13369376);
 			g.ReleaseHdc(hDC);
+			g.Dispose();
 			User32.ReleaseDC((IntPtr)Explorer.HWND, After);
 			// Positioned last, after the snapshot is copied, so the canvas ends up covering the
 			// browser window it mirrors.
@@ -490,6 +494,7 @@ namespace IEInk
 					string html = "<html>" + head + ConvertToAbsoluteUrls(doc, Explorer.LocationURL) + "</html>";
 					Stream s;
 					if ((s = saveFile.OpenFile()) != null)
+					using (s)
 					{
 						// An unknown charset makes GetEncoding throw, which lands in the catch
 						// below like any other failure while saving.

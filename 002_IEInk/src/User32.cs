@@ -21,8 +21,8 @@ public class User32
 	/// A DC obtained here must be given back with ReleaseDC on the same window handle.
 	/// </summary>
 	[DllImport("User32.dll")] 
-	public static extern Int32 GetWindowDC(System.IntPtr hWnd); 
+	public static extern IntPtr GetWindowDC(System.IntPtr hWnd); 
 	[DllImport("User32.dll")] 
-	public static extern Int32 ReleaseDC(System.IntPtr hWnd,Int32 hDC);
+	public static extern Int32 ReleaseDC(System.IntPtr hWnd,IntPtr hDC);
 } 
 }
