@@ -60,10 +60,10 @@ namespace IeInkInstaller
 		protected void InvalidateExplorerBarsList() {
 			try {
 				using (RegistryKey categories = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Discardable\PostSetup\Component Categories", true)) {
-					RegistryKey subKey = categories.OpenSubKey(@"{00021493-0000-0000-C000-000000000046}", true);
-					using (subKey) subKey.DeleteSubKey("Enum", false);
-					subKey = categories.OpenSubKey(@"{00021494-0000-0000-C000-000000000046}", true);
-					using (subKey) subKey.DeleteSubKey("Enum", false);
+					using (RegistryKey subKey = categories.OpenSubKey(@"{00021493-0000-0000-C000-000000000046}", true))
+						subKey.DeleteSubKey("Enum", false);
+					using (RegistryKey subKey = categories.OpenSubKey(@"{00021494-0000-0000-C000-000000000046}", true))
+						subKey.DeleteSubKey("Enum", false);
 				}
 			} catch (Exception) {
 			}
