@@ -18,7 +18,7 @@ namespace IeInkInstaller
 			// Always run the base Uninstall method when deriving from the Installer class.
 			base.Uninstall(savedState); 
 			RegistrationServices reg = new RegistrationServices();
-			reg.UnregisterAssembly(Echo1KmToolBarAssembly);
+			reg.UnregisterAssembly(IEInkAssembly);
 			InvalidateExplorerBarsList();
 		}
 		public static void Main() { }
@@ -26,7 +26,7 @@ namespace IeInkInstaller
 		/// <summary>
 		/// Loads the toolbar assembly that is registered for COM
 		/// </summary>
-		private Assembly Echo1KmToolBarAssembly {
+		private Assembly IEInkAssembly {
 			get {
 				return AppDomain.CurrentDomain.Load("IEInk, Version=1.0.0.0, Culture=neutral, PublicKeyToken=e0363df3ee16b4f1");
 			}
@@ -46,7 +46,7 @@ namespace IeInkInstaller
 
 			// Interop the managed code as a built-in unmanaged COM Object.
 			RegistrationServices reg = new RegistrationServices();
-			Assembly bar = Echo1KmToolBarAssembly;
+			Assembly bar = IEInkAssembly;
 			reg.RegisterAssembly(bar, AssemblyRegistrationFlags.None);
 			// The settings that the bar reads; a stored Code is kept.
 			RegistryKey settings = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Mellelia\IeInk");
