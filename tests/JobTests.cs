@@ -258,12 +258,12 @@ namespace Tests
 				Button(bar, "Ink Mode").PerformClick();
 				InkCanvas canvas = Application.OpenForms.OfType<InkCanvas>().Single();
 				Assert.Equal(browser.Size, canvas.Size);
-				Assert.Equal(bar.Top, canvas.Pain.Top);
-				Assert.Equal(browser.Width - 8, canvas.Pain.Width);
+				Assert.Equal(bar.Top, canvas.Pane.Top);
+				Assert.Equal(browser.Width - 8, canvas.Pane.Width);
 				MethodInfo mouse = typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance);
 				typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(canvas, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });
 				mouse.Invoke(canvas, new object[] { new MouseEventArgs(MouseButtons.Left, 0, 50, 30, 0) });
-				Button(canvas.Pain, "Leave Ink Mode").PerformClick();
+				Button(canvas.Pane, "Leave Ink Mode").PerformClick();
 				Assert.True(canvas.IsDisposed);
 				string body = ((IHTMLDocument2)browser.Document).body.innerHTML;
 				string png = new Uri(System.Text.RegularExpressions.Regex.Match(body, "<img style=\"position:absolute;left:0;top:0\" src=\"([^\"]+)\">$").Groups[1].Value).LocalPath;

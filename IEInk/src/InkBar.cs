@@ -399,41 +399,41 @@ namespace IEInk
 
 		private void button1_Click(object sender, System.EventArgs e)
 		{
-			RECT rec;
-			rec = new RECT() ;
-			User32.GetWindowRect((IntPtr)Explorer.HWND, ref rec);
+			RECT explorerRect;
+			explorerRect = new RECT() ;
+			User32.GetWindowRect((IntPtr)Explorer.HWND, ref explorerRect);
 
 			InkCanvas canvas = new InkCanvas();
 			canvas.doc = doc;
 			canvas.dir = dir;
 			canvas.Explorer = Explorer;
 
-			RECT req;
-			req = new RECT();
-			User32.GetWindowRect(this.Handle, ref req);
+			RECT barRect;
+			barRect = new RECT();
+			User32.GetWindowRect(this.Handle, ref barRect);
 
 			canvas.Show();
 			// The canvas takes the browser's full window size, e.g. left 100 and right 1124 give a
 			// width of 1024.
-			canvas.Width = rec.right - rec.left;
-			canvas.Height = rec.bottom - rec.top;
-			// Pain spans the width less 4 px on each side, e.g. 1024 - 8 = 1016, and starts at
+			canvas.Width = explorerRect.right - explorerRect.left;
+			canvas.Height = explorerRect.bottom - explorerRect.top;
+			// Pane spans the width less 4 px on each side, e.g. 1024 - 8 = 1016, and starts at
 			// this bar's offset in the browser, e.g. tops 160 - 100 = 60.
-			canvas.Pain.Left = 4 ;
-			canvas.Pain.Top = req.top - rec.top ;
-			canvas.Pain.Width = rec.right - rec.left - 4 - 4;
+			canvas.Pane.Left = 4 ;
+			canvas.Pane.Top = barRect.top - explorerRect.top ;
+			canvas.Pane.Width = explorerRect.right - explorerRect.left - 4 - 4;
 			// GetWindowDC covers the whole browser window, frame included; it is released with
 			// ReleaseDC on the same hWnd.
-			IntPtr After= User32.GetWindowDC((IntPtr)Explorer.HWND) ;
+			IntPtr explorerDC= User32.GetWindowDC((IntPtr)Explorer.HWND) ;
 			Graphics g = canvas.CreateGraphics();
 			IntPtr hDC = g. GetHdc() ;
-			GDI32.BitBlt(hDC, 0, 0, canvas.Width, canvas.Height, After, 0, 0, 13369376);
+			GDI32.BitBlt(hDC, 0, 0, canvas.Width, canvas.Height, explorerDC, 0, 0, 13369376);
 			g.ReleaseHdc(hDC);
 			g.Dispose();
-			User32.ReleaseDC((IntPtr)Explorer.HWND, After);
+			User32.ReleaseDC((IntPtr)Explorer.HWND, explorerDC);
 			// Positioned last, after the snapshot is copied, so the canvas ends up covering the
 			// browser window it mirrors.
-			canvas.SetDesktopLocation(rec.left, rec.top);
+			canvas.SetDesktopLocation(explorerRect.left, explorerRect.top);
 		}
 
 		private void button2_Click(object sender, System.EventArgs e)

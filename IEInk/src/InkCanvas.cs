@@ -8,12 +8,12 @@ using mshtml;
 namespace IEInk
 {
 	/// <summary>
-	/// The ink layer over the browser window. InkBar places and sizes it, and lays Pain, its
+	/// The ink layer over the browser window. InkBar places and sizes it, and lays Pane, its
 	/// toolbar, where the bar is. Leaving ink mode puts the ink into the page.
 	/// </summary>
 	public class InkCanvas : System.Windows.Forms.Form
 	{
-		public System.Windows.Forms.Panel Pain;
+		public System.Windows.Forms.Panel Pane;
 		private System.Windows.Forms.Button leave;
 		private System.ComponentModel.Container components = null;
 
@@ -45,16 +45,16 @@ namespace IEInk
 
 		private void InitializeComponent()
 		{
-			this.Pain = new System.Windows.Forms.Panel();
+			this.Pane = new System.Windows.Forms.Panel();
 			this.leave = new System.Windows.Forms.Button();
-			this.Pain.SuspendLayout();
+			this.Pane.SuspendLayout();
 			this.SuspendLayout();
 			// 
-			// Pain
+			// Pane
 			// 
-			this.Pain.Controls.Add(this.leave);
-			this.Pain.Name = "Pain";
-			this.Pain.Size = new System.Drawing.Size(504, 40);
+			this.Pane.Controls.Add(this.leave);
+			this.Pane.Name = "Pane";
+			this.Pane.Size = new System.Drawing.Size(504, 40);
 			// 
 			// leave
 			// 
@@ -67,7 +67,7 @@ namespace IEInk
 			// 
 			// InkCanvas
 			// 
-			this.Controls.Add(this.Pain);
+			this.Controls.Add(this.Pane);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
 			this.Name = "InkCanvas";
 			this.ShowInTaskbar = false;
@@ -76,7 +76,7 @@ namespace IEInk
 			this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.InkCanvas_MouseDown);
 			this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.InkCanvas_MouseMove);
 			this.Paint += new System.Windows.Forms.PaintEventHandler(this.InkCanvas_Paint);
-			this.Pain.ResumeLayout(false);
+			this.Pane.ResumeLayout(false);
 			this.ResumeLayout(false);
 
 		}
