@@ -155,7 +155,7 @@ namespace IEInk
 			dbi.ptActual.Y = 40;
 			//The maximum size of the band. A width or height of 0x7FFFFFFF will show no 
 			//border around the band.
-			dbi.ptMaxSize.X = 40; ;
+			dbi.ptMaxSize.X = 40;
 			// Min, max and actual are all 40 by 40, so the host has no range to resize the band
 			// in.
 			dbi.ptMaxSize.Y = 40;
@@ -534,10 +534,9 @@ namespace IEInk
 
 			foreach (IHTMLElement ele in html.links)
 			{
-				IHTMLElement element = (IHTMLElement)ele;
 				// Flag 2 asks MSHTML for the href as written, so relative values are resolved
 				// against the page URL here.
-				string sSrc = (string)element.getAttribute("href", 2);
+				string sSrc = (string)ele.getAttribute("href", 2);
 				if (sSrc == null)
 					continue;
 				try
@@ -545,12 +544,12 @@ namespace IEInk
 					Uri newpath = new Uri (currenturl, sSrc);
 					// MSHTML reports tag names in upper case, and html.links holds both A and AREA
 					// elements.
-					if (element.tagName == "A")
+					if (ele.tagName == "A")
 					{
 						IHTMLAnchorElement lnk = (IHTMLAnchorElement)ele;
 						lnk.href = newpath.AbsoluteUri;
 					}
-					if (element.tagName == "AREA")
+					if (ele.tagName == "AREA")
 					{
 						IHTMLAreaElement lnk = (IHTMLAreaElement)ele;
 						lnk.href = newpath.AbsoluteUri;
@@ -574,9 +573,7 @@ namespace IEInk
 					element.src = newpath.AbsoluteUri;
 				}
 			}
-			string resultHTML = html.body.outerHTML ;
-
-			return resultHTML;
+			return html.body.outerHTML ;
 		}
 
 		private void button3_Click(object sender, System.EventArgs e)
